@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.IO;
 using System.Collections.ObjectModel;
 using System.Windows.Browser;
-using System.Windows.Resources;
 
 
 namespace FileDragDrop

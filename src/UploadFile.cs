@@ -3,8 +3,6 @@ using System.IO;
 using System.Net;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Threading;
