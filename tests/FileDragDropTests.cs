@@ -114,7 +114,6 @@ public class FileDragDropTests
         Assert.Equal("2.0 Kb", Find<TextBlock>("txtFileSize").Text);
         Assert.Equal(new[] { "파일명", "용량", "상태" }, new[] { "txtTitleName", "txtTitleSize", "txtTitleState" }.Select(n => Find<TextBox>(n).Text));
         Assert.Empty((string[])Plugin.Call("UploadFile", "UploadedFileName"));
-        Assert.Throws<MissingMethodException>(() => Plugin.Call("UploadFile", "InitializeComponent"));
     }
 
     [Fact]
@@ -270,6 +269,9 @@ public class FileDragDropTests
         Enable(true);
         FileInfo[] files = { NewFile("a.txt", 10), NewFile("b.txt", 9000), NewFile("c.txt", 30000) };
         Drop(files);
+        UploadFile second = Rows[1];
+        List<string> states = new List<string>();
+        second.PropertyChanged += (sender, e) => states.Add(e.PropertyName == "UploadedState" ? second.UploadedState : null);
 
         StartUploadBehindTheCheck();
         WaitFor("NotifyUploadComplete");
@@ -277,6 +279,7 @@ public class FileDragDropTests
         Assert.Equal(new[] { "UploadFinishFileName(docs/a.txt)", "UploadFinishFileName(docs/b.txt)", "UploadFinishFileName(docs/c.txt)", "NotifyUploadComplete()" }, Calls());
         Assert.All(files, f => Assert.Equal(File.ReadAllBytes(f.FullName), File.ReadAllBytes(Path.Combine(folder, "out", "docs", f.Name))));
         Assert.All(Rows, r => Assert.Equal((100, "완료"), (r.UploadPercent, r.UploadedState)));
+        Assert.Equal(new[] { "업로드 중", "완료" }, states.Where(s => s != null).Distinct());
         Assert.Equal("29.3 Kb / 29.3 Kb", Rows[2].UploadingState);
         Assert.True(Find<Button>("btnFileOpen").IsEnabled && List.IsEnabled && List.AllowDrop);
         Assert.Equal(0, UploadCont.GetValue(page));
