@@ -53,11 +53,12 @@ public static class Program
                         Plugin.Click((Button)page.FindName(words[1]));
                         break;
                     case "resize":
-                        Plugin.Resize(list, double.Parse(words[1]));
-                        Plugin.Resize(page, double.Parse(words[1]));
-                        Plugin.Resize((FrameworkElement)page.FindName("txtTitleName"), double.Parse(words[2]));
-                        Plugin.Resize((FrameworkElement)page.FindName("txtTitleSize"), double.Parse(words[3]));
-                        Plugin.Resize((FrameworkElement)page.FindName("txtTitleState"), double.Parse(words[4]));
+                        double[] widths = words.Skip(1).Select(double.Parse).ToArray();
+                        Plugin.Resize(list, widths[0]);
+                        Plugin.Resize(page, widths[0]);
+                        Plugin.Resize((FrameworkElement)page.FindName("txtTitleName"), widths[1]);
+                        Plugin.Resize((FrameworkElement)page.FindName("txtTitleSize"), widths[2]);
+                        Plugin.Resize((FrameworkElement)page.FindName("txtTitleState"), widths[3]);
                         break;
                     case "call":
                         object result = Plugin.Call("UploadFile", words[1]);

@@ -36,7 +36,8 @@ namespace System.Windows
         // The page calls a [ScriptableMember] of a registered object; its error comes back to the page.
         public static object Call(string scriptKey, string member)
         {
-            MethodInfo method = HtmlPage.scriptable[scriptKey].GetType().GetMethod(member);
+            object scriptable = HtmlPage.scriptable[scriptKey];
+            MethodInfo method = scriptable.GetType().GetMethod(member);
             if (method?.GetCustomAttribute<ScriptableMemberAttribute>() == null)
             {
                 throw new MissingMethodException(scriptKey, member);
@@ -47,7 +48,7 @@ namespace System.Windows
             {
                 try
                 {
-                    result = method.Invoke(HtmlPage.scriptable[scriptKey], null);
+                    result = method.Invoke(scriptable, null);
                 }
                 catch (TargetInvocationException exception)
                 {

@@ -28,8 +28,9 @@ public static class UploadHandler
             {
                 HttpListenerContext context = listener.GetContext();
                 string stored = Path.Combine(context.Request.QueryString["folder"] ?? "", context.Request.QueryString["filename"]);
-                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, stored)));
-                using (FileStream file = File.Create(Path.Combine(folder, stored)))
+                string path = Path.Combine(folder, stored);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                using (FileStream file = File.Create(path))
                 {
                     context.Request.InputStream.CopyTo(file);
                 }
