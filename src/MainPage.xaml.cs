@@ -331,34 +331,34 @@ namespace FileDragDrop
 
         /// <summary>
         /// uploadCont always points at the next file to send. StartUpload sends item 0 and sets it
-        /// to 1, and each success advances it by one. A failed upload does not advance the chain,
-        /// and the controls stay disabled.
+        /// to 1, and each completion advances it by one. A failed upload, already shown in a
+        /// message box, is not reported as finished, and the chain goes on with the next file.
         /// </summary>
         void cUploadFile_UploadedCompleteEvent(bool complete, string filename)
         {
             if (complete)
             {
                 UploadFinishFileName(filename);
+            }
 
-                // Example with three files: completions at uploadCont 1 and 2 start items 1 and 2.
-                // The third completion sees 3 > 2, resets to 0, re-enables the controls and
-                // notifies the page.
-                if (uploadCont <= fileList.Count - 1)
-                {
-                    UploadFile file = fileList[uploadCont];
-                    file.StatrFileUpload(Dispatcher, UploadUrl);
-                    uploadCont++;
-                }
-                else
-                {
-                    uploadCont = 0;
-                    btnAllDelete.IsEnabled = true;
-                    btnFileOpen.IsEnabled = true;
-                    btnSelectDelete.IsEnabled = true;
-                    listUploadFile.AllowDrop = true;
-                    listUploadFile.IsEnabled = true;
-                    NotifyUploadComplete();
-                }
+            // Example with three files: completions at uploadCont 1 and 2 start items 1 and 2.
+            // The third completion sees 3 > 2, resets to 0, re-enables the controls and
+            // notifies the page.
+            if (uploadCont <= fileList.Count - 1)
+            {
+                UploadFile file = fileList[uploadCont];
+                file.StatrFileUpload(Dispatcher, UploadUrl);
+                uploadCont++;
+            }
+            else
+            {
+                uploadCont = 0;
+                btnAllDelete.IsEnabled = true;
+                btnFileOpen.IsEnabled = true;
+                btnSelectDelete.IsEnabled = true;
+                listUploadFile.AllowDrop = true;
+                listUploadFile.IsEnabled = true;
+                NotifyUploadComplete();
             }
         }
         /// <summary>
@@ -482,6 +482,7 @@ namespace FileDragDrop
             {
                 ((listUploadFile.ItemsSource as ObservableCollection<UploadFile>)).Clear();
                 fileList.Clear();
+                SelectIndex.Clear();
                 txtFileNumber.Text = string.Format("{0} / {1}", 0, AcceptNumber);
             }
             else
@@ -567,6 +568,7 @@ namespace FileDragDrop
             }
             txtFileNumber.Text = string.Format("{0} / {1}", listUploadFile.Items.Count.ToString(), AcceptNumber);
             txtInfo.Visibility = Visibility.Visible;
+            SelectIndex.Clear();
             // The upload position is reset here as well, so the next upload starts from the first
             // file.
             uploadCont = 0;

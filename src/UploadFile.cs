@@ -286,13 +286,22 @@ namespace FileDragDrop
                UploadPercent = 100;
                UploadedState = "완료";
                UploadingState = string.Format("{0} / {1}", fileSizeString(fs.Length), fileSizeString(fs.Length));
+               fs.Close();
+               sr.Close();
+               response.Close();
 
                UploadedCompleteEvent(true, url);
             });
          }
          catch (Exception ex)
          {
-            MessageBox.Show(ex.Message);
+            fs.Close();
+            // 메시지 박스와 완료 알림은 UI 스레드에서 한다
+            this.UploadDispatcher.BeginInvoke(() =>
+            {
+               MessageBox.Show(ex.Message);
+               UploadedCompleteEvent(false, FileName);
+            });
          }
       }
    }

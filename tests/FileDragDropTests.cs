@@ -286,18 +286,18 @@ public class FileDragDropTests
     }
 
     [Fact]
-    public void Upload_ToAHandlerThatIsNotThereShowsTheErrorAndStops()
+    public void Upload_ToAHandlerThatIsNotThereShowsEachErrorAndGoesOnToTheEnd()
     {
         Start(url: "http://127.0.0.1:" + FreePort() + "/upload");
         Enable(true);
         Drop(NewFile("a.txt", 10), NewFile("b.txt", 10));
 
         StartUploadBehindTheCheck();
-        WaitFor("MessageBox");
+        WaitFor("NotifyUploadComplete");
 
-        Assert.Single(Calls());
-        Assert.Equal("대기중", Rows[1].UploadedState);
-        Assert.False(List.IsEnabled);
+        Assert.Equal(new[] { "MessageBox", "MessageBox", "NotifyUploadComplete()" }, Calls().Select(c => c.Split('(')[0] == "MessageBox" ? "MessageBox" : c));
+        Assert.True(Find<Button>("btnFileOpen").IsEnabled && List.IsEnabled && List.AllowDrop);
+        Assert.Equal(0, UploadCont.GetValue(page));
     }
 
     [Fact]

@@ -51,12 +51,13 @@ namespace System.Windows.Threading
     public class Dispatcher
     {
         private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        private readonly Thread thread;
 
         // An exception out of an action goes to Application.UnhandledException; unhandled, it ends
         // the run.
         internal Dispatcher()
         {
-            new Thread(() =>
+            thread = new Thread(() =>
             {
                 foreach (Action action in queue.GetConsumingEnumerable())
                 {
@@ -68,7 +69,13 @@ namespace System.Windows.Threading
                     {
                     }
                 }
-            }) { IsBackground = true }.Start();
+            }) { IsBackground = true };
+            thread.Start();
+        }
+
+        internal bool CheckAccess()
+        {
+            return Thread.CurrentThread == thread;
         }
 
         public void BeginInvoke(Action a)

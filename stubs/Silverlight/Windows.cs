@@ -177,10 +177,15 @@ namespace System.Windows
         public const string FileDrop = "FileDrop";
     }
 
+    // Like every UI call of the plug-in, a message box is refused off the UI thread.
     public static class MessageBox
     {
         public static void Show(string messageText)
         {
+            if (!Deployment.Current.Dispatcher.CheckAccess())
+            {
+                throw new UnauthorizedAccessException("MessageBox.Show off the UI thread");
+            }
             Plugin.ShowMessage?.Invoke(messageText);
         }
     }
