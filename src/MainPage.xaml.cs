@@ -347,7 +347,7 @@ namespace FileDragDrop
             if (uploadCont <= fileList.Count - 1)
             {
                 UploadFile file = fileList[uploadCont];
-                file.StatrFileUpload(Dispatcher, UploadUrl);
+                file.StartFileUpload(Dispatcher, UploadUrl);
                 uploadCont++;
             }
             else
@@ -524,7 +524,7 @@ namespace FileDragDrop
                 if (CheckingConfirmUse() && SecretKey.UploadUse())
                 {
                     UploadFile file = fileList.First();
-                    file.StatrFileUpload(Dispatcher, UploadUrl);
+                    file.StartFileUpload(Dispatcher, UploadUrl);
                     // Controls are disabled until the completion handler finds no more files, so
                     // the list cannot change while uploadCont walks it.
                     uploadCont++;

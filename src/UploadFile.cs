@@ -220,7 +220,7 @@ namespace FileDragDrop
       private long BytesUploaded;
       private Stream fs;
 
-      public void StatrFileUpload(System.Windows.Threading.Dispatcher dispatcher, string url)
+      public void StartFileUpload(Dispatcher dispatcher, string url)
       {
          UploadDispatcher = dispatcher;
          uploadUrl = url;

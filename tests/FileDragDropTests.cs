@@ -86,7 +86,7 @@ public class FileDragDropTests
 
     private void StartUploadBehindTheCheck()
     {
-        Rows[0].StatrFileUpload(page.Dispatcher, App.paramUrl);
+        Rows[0].StartFileUpload(page.Dispatcher, App.paramUrl);
         UploadCont.SetValue(page, 1);
         Enable(false);
     }
