@@ -27,7 +27,7 @@ namespace FileDragDrop
         static int KEYINDEX = random.Next(0, 100);
         static string KEYPASSWORD = "SECRET_KEY_PLACEHOLDER";
         static string ExpirationDate = string.Empty;
-        int uploadCont = 0;
+        int uploadCount = 0;
         UploadFile cUploadFile;
         ObservableCollection<UploadFile> fileList;
         public delegate void UpdateProgress();
@@ -330,7 +330,7 @@ namespace FileDragDrop
         }
 
         /// <summary>
-        /// uploadCont always points at the next file to send. StartUpload sends item 0 and sets it
+        /// uploadCount always points at the next file to send. StartUpload sends item 0 and sets it
         /// to 1, and each completion advances it by one. A failed upload, already shown in a
         /// message box, is not reported as finished, and the chain goes on with the next file.
         /// </summary>
@@ -341,18 +341,18 @@ namespace FileDragDrop
                 UploadFinishFileName(filename);
             }
 
-            // Example with three files: completions at uploadCont 1 and 2 start items 1 and 2.
+            // Example with three files: completions at uploadCount 1 and 2 start items 1 and 2.
             // The third completion sees 3 > 2, resets to 0, re-enables the controls and
             // notifies the page.
-            if (uploadCont <= fileList.Count - 1)
+            if (uploadCount <= fileList.Count - 1)
             {
-                UploadFile file = fileList[uploadCont];
+                UploadFile file = fileList[uploadCount];
                 file.StartFileUpload(Dispatcher, UploadUrl);
-                uploadCont++;
+                uploadCount++;
             }
             else
             {
-                uploadCont = 0;
+                uploadCount = 0;
                 btnAllDelete.IsEnabled = true;
                 btnFileOpen.IsEnabled = true;
                 btnSelectDelete.IsEnabled = true;
@@ -526,8 +526,8 @@ namespace FileDragDrop
                     UploadFile file = fileList.First();
                     file.StartFileUpload(Dispatcher, UploadUrl);
                     // Controls are disabled until the completion handler finds no more files, so
-                    // the list cannot change while uploadCont walks it.
-                    uploadCont++;
+                    // the list cannot change while uploadCount walks it.
+                    uploadCount++;
                     btnAllDelete.IsEnabled = false;
                     btnFileOpen.IsEnabled = false;
                     btnSelectDelete.IsEnabled = false;
@@ -571,7 +571,7 @@ namespace FileDragDrop
             SelectIndex.Clear();
             // The upload position is reset here as well, so the next upload starts from the first
             // file.
-            uploadCont = 0;
+            uploadCount = 0;
         }
 
         [ScriptableMember]

@@ -16,7 +16,7 @@ using Xunit;
 
 public class FileDragDropTests
 {
-    private static readonly FieldInfo UploadCont = typeof(MainPage).GetField("uploadCont", BindingFlags.NonPublic | BindingFlags.Instance);
+    private static readonly FieldInfo UploadCount = typeof(MainPage).GetField("uploadCount", BindingFlags.NonPublic | BindingFlags.Instance);
     private readonly List<string> calls = new List<string>();
     private readonly string folder = Directory.CreateTempSubdirectory().FullName;
     private MainPage page;
@@ -87,7 +87,7 @@ public class FileDragDropTests
     private void StartUploadBehindTheCheck()
     {
         Rows[0].StartFileUpload(page.Dispatcher, App.paramUrl);
-        UploadCont.SetValue(page, 1);
+        UploadCount.SetValue(page, 1);
         Enable(false);
     }
 
@@ -257,7 +257,7 @@ public class FileDragDropTests
         Drop(NewFile("a.txt", 1));
         Assert.ThrowsAny<Exception>(() => Plugin.Call("UploadFile", "StartUpload"));
         Assert.Equal("대기중", Rows[0].UploadedState);
-        Assert.Equal(0, UploadCont.GetValue(page));
+        Assert.Equal(0, UploadCount.GetValue(page));
     }
 
     [Fact]
@@ -282,7 +282,7 @@ public class FileDragDropTests
         Assert.Equal(new[] { "업로드 중", "완료" }, states.Where(s => s != null).Distinct());
         Assert.Equal("29.3 Kb / 29.3 Kb", Rows[2].UploadingState);
         Assert.True(Find<Button>("btnFileOpen").IsEnabled && List.IsEnabled && List.AllowDrop);
-        Assert.Equal(0, UploadCont.GetValue(page));
+        Assert.Equal(0, UploadCount.GetValue(page));
     }
 
     [Fact]
@@ -297,7 +297,7 @@ public class FileDragDropTests
 
         Assert.Equal(new[] { "MessageBox", "MessageBox", "NotifyUploadComplete()" }, Calls().Select(c => c.Split('(')[0] == "MessageBox" ? "MessageBox" : c));
         Assert.True(Find<Button>("btnFileOpen").IsEnabled && List.IsEnabled && List.AllowDrop);
-        Assert.Equal(0, UploadCont.GetValue(page));
+        Assert.Equal(0, UploadCount.GetValue(page));
     }
 
     [Fact]
@@ -316,14 +316,14 @@ public class FileDragDropTests
         Start();
         Enable(true);
         Drop(NewFile("a.txt", 1), NewFile("b.txt", 1));
-        UploadCont.SetValue(page, 2);
+        UploadCount.SetValue(page, 2);
 
         Plugin.Call("UploadFile", "Initialize");
 
         Assert.Empty(Rows);
         Assert.Equal("0 / 3", Find<TextBlock>("txtFileNumber").Text);
         Assert.Equal(Visibility.Visible, Find<Image>("txtInfo").Visibility);
-        Assert.Equal(0, UploadCont.GetValue(page));
+        Assert.Equal(0, UploadCount.GetValue(page));
     }
 
     [Fact]
