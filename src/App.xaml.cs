@@ -14,7 +14,7 @@ namespace FileDragDrop
         public static long paramMaxFileSize;
         public static int paramMaxFileNumber;
         
-        public static int prarmControlWidth;
+        public static int paramControlWidth;
         public static int paramControlHeight;
         public App()
         {
@@ -74,7 +74,7 @@ namespace FileDragDrop
                 int paramWidth = 0;
                 if (int.TryParse(e.InitParams["prarmControlWidth"], out paramWidth) && paramWidth > 0)
                 {
-                    prarmControlWidth = paramWidth;
+                    paramControlWidth = paramWidth;
                 }
             }
             if (e.InitParams.ContainsKey("paramControlHeight") && !string.IsNullOrEmpty(e.InitParams["paramControlHeight"]))
