@@ -239,23 +239,20 @@ namespace FileDragDrop
          Stream postStream = webRequest.EndGetRequestStream(asynchronousResult);
          byte[] buffer = new byte[4096];
          int bytesRead = 0;
-         int tempTotal = 0;
 
-         Stream fileStream = UpFileInfo.OpenRead();
-         fs = fileStream;
-         fileStream.Position = BytesUploaded;
+         fs = UpFileInfo.OpenRead();
+         fs.Position = BytesUploaded;
 
-         while ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
+         while ((bytesRead = fs.Read(buffer, 0, buffer.Length)) != 0)
          {
             postStream.Write(buffer, 0, bytesRead);
             postStream.Flush();
             BytesUploaded += bytesRead;
-            tempTotal += bytesRead;
 
             //프로그레스바 업데이트
             System.Threading.Thread.Sleep(10);
-            int percentComplete = (int)(((float)BytesUploaded / (float)fileStream.Length) * 100);
-            string status = string.Format("{0} / {1}", fileSizeString(BytesUploaded), fileSizeString(fileStream.Length));
+            int percentComplete = (int)(((float)BytesUploaded / fs.Length) * 100);
+            string status = string.Format("{0} / {1}", fileSizeString(BytesUploaded), fileSizeString(fs.Length));
             if (percentComplete < 99)
             {
                UploadDispatcher.BeginInvoke(() =>
