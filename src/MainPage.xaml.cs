@@ -61,7 +61,7 @@ namespace FileDragDrop
             // like ".jpg|.png". A null paramFilter throws here.
             AcceptExtension = App.paramFilter.Split('|');
 
-            txtFileNumber.Text = string.Format("{0} / {1}", listUploadFile.Items.Count.ToString(), AcceptNumber);
+            txtFileNumber.Text = string.Format("{0} / {1}", listUploadFile.Items.Count, AcceptNumber);
             txtFileSize.Text = cUploadFile.fileSizeString(AcceptSize);
 
             fileList = new ObservableCollection<UploadFile>();
@@ -379,7 +379,7 @@ namespace FileDragDrop
             }
             return flag;
         }
-        #region EventHander
+        #region EventHandler
         private void listUploadFile_Drop(object sender, DragEventArgs e)
         {
             IDataObject dataObject = e.Data;
@@ -417,7 +417,7 @@ namespace FileDragDrop
                 // arrives, and hiding txtInfo removes the empty-list image.
                 listUploadFile.ItemsSource = fileList;
                 txtInfo.Visibility = Visibility.Collapsed;  
-                txtFileNumber.Text = string.Format("{0} / {1}", listUploadFile.Items.Count.ToString(), AcceptNumber);
+                txtFileNumber.Text = string.Format("{0} / {1}", listUploadFile.Items.Count, AcceptNumber);
             }
         }
 
@@ -432,7 +432,7 @@ namespace FileDragDrop
                     fileList.Remove(v as UploadFile);
                 }
                 SelectIndex.Clear();
-                txtFileNumber.Text = string.Format("{0} / {1}", listUploadFile.Items.Count.ToString(), AcceptNumber);
+                txtFileNumber.Text = string.Format("{0} / {1}", listUploadFile.Items.Count, AcceptNumber);
             }
             else
             {
@@ -472,7 +472,7 @@ namespace FileDragDrop
 
                 listUploadFile.ItemsSource = fileList;
                 txtInfo.Visibility = Visibility.Collapsed;  
-                txtFileNumber.Text = string.Format("{0} / {1}", listUploadFile.Items.Count.ToString(), AcceptNumber);
+                txtFileNumber.Text = string.Format("{0} / {1}", listUploadFile.Items.Count, AcceptNumber);
             }
         }
 
@@ -480,7 +480,7 @@ namespace FileDragDrop
         {
             if (listUploadFile.Items.Count > 0)
             {
-                ((listUploadFile.ItemsSource as ObservableCollection<UploadFile>)).Clear();
+                (listUploadFile.ItemsSource as ObservableCollection<UploadFile>).Clear();
                 fileList.Clear();
                 SelectIndex.Clear();
                 txtFileNumber.Text = string.Format("{0} / {1}", 0, AcceptNumber);
@@ -564,9 +564,9 @@ namespace FileDragDrop
 
             if (listUploadFile.Items.Count > 0)
             {
-                ((listUploadFile.ItemsSource as ObservableCollection<UploadFile>)).Clear();
+                (listUploadFile.ItemsSource as ObservableCollection<UploadFile>).Clear();
             }
-            txtFileNumber.Text = string.Format("{0} / {1}", listUploadFile.Items.Count.ToString(), AcceptNumber);
+            txtFileNumber.Text = string.Format("{0} / {1}", listUploadFile.Items.Count, AcceptNumber);
             txtInfo.Visibility = Visibility.Visible;
             SelectIndex.Clear();
             // The upload position is reset here as well, so the next upload starts from the first
