@@ -31,7 +31,7 @@ namespace FileDragDrop
         UploadFile cUploadFile;
         ObservableCollection<UploadFile> fileList;
         public delegate void UpdateProgress();
-        public ObservableCollection<object> SelectIndex;
+        public ObservableCollection<object> SelectedItems;
         
         public MainPage()
         {
@@ -65,7 +65,7 @@ namespace FileDragDrop
             txtFileSize.Text = cUploadFile.fileSizeString(AcceptSize);
 
             fileList = new ObservableCollection<UploadFile>();
-            SelectIndex = new ObservableCollection<object>();
+            SelectedItems = new ObservableCollection<object>();
 
             // The page scripts reach StartUpload, UploadedFileName, Initialize and UseUpload
             // through the name "UploadFile".
@@ -423,15 +423,15 @@ namespace FileDragDrop
 
         void btnSelectDelete_Click(object sender, RoutedEventArgs e)
         {
-            if (SelectIndex.Count > 0)
+            if (SelectedItems.Count > 0)
             {
-                foreach (object v in SelectIndex)
+                foreach (object v in SelectedItems)
                 {
                     // Rows are found by reference through their DataContext, so removing an
                     // already removed row does nothing.
                     fileList.Remove(v as UploadFile);
                 }
-                SelectIndex.Clear();
+                SelectedItems.Clear();
                 txtFileNumber.Text = string.Format("{0} / {1}", listUploadFile.Items.Count, AcceptNumber);
             }
             else
@@ -482,7 +482,7 @@ namespace FileDragDrop
             {
                 (listUploadFile.ItemsSource as ObservableCollection<UploadFile>).Clear();
                 fileList.Clear();
-                SelectIndex.Clear();
+                SelectedItems.Clear();
                 txtFileNumber.Text = string.Format("{0} / {1}", 0, AcceptNumber);
             }
             else
@@ -492,7 +492,7 @@ namespace FileDragDrop
         }
 
         /// <summary>
-        /// SelectIndex tracks checked rows through their bound UploadFile objects, not through list
+        /// SelectedItems tracks checked rows through their bound UploadFile objects, not through list
         /// indexes.
         /// </summary>
         void Check_Select_Click(object sender, RoutedEventArgs e)
@@ -501,11 +501,11 @@ namespace FileDragDrop
             
             if (b ==true)
             {
-                SelectIndex.Add((sender as CheckBox).DataContext);
+                SelectedItems.Add((sender as CheckBox).DataContext);
             }
             else
             {
-                SelectIndex.Remove((sender as CheckBox).DataContext);
+                SelectedItems.Remove((sender as CheckBox).DataContext);
             }
 
 
@@ -568,7 +568,7 @@ namespace FileDragDrop
             }
             txtFileNumber.Text = string.Format("{0} / {1}", listUploadFile.Items.Count, AcceptNumber);
             txtInfo.Visibility = Visibility.Visible;
-            SelectIndex.Clear();
+            SelectedItems.Clear();
             // The upload position is reset here as well, so the next upload starts from the first
             // file.
             uploadCount = 0;
